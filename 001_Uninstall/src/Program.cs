@@ -1,0 +1,68 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security.Principal;
+using Microsoft.Win32;
+
+namespace Uninstall
+{
+    class Program
+    {
+        static void Main()
+        {
+            ProcessStartInfo procStartInfo = new ProcessStartInfo
+            {
+                WindowStyle    = ProcessWindowStyle.Hidden,
+                CreateNoWindow = true,
+                FileName       = "msiexec",
+                Arguments      = "/x "
+            };
+
+            // The product code is appended after "/x ", giving msiexec the product to remove.
+            procStartInfo.Arguments += GetProductCode();
+
+            using (Process proc = new Process
+            {
+                StartInfo = procStartInfo
+            })
+            {
+                // The process is only started, not awaited, so Main returns while removal runs.
+                proc.Start();
+            }
+        }
+        public static bool IsAdministrator()
+        {
+            WindowsIdentity identity = WindowsIdentity.GetCurrent();
+            // Without an identity, the user is reported as not an administrator.
+            if (identity != null)
+            {
+                WindowsPrincipal principal = new WindowsPrincipal(identity);
+                return principal.IsInRole(WindowsBuiltInRole.Administrator);
+            }
+            return false;
+        }
+        public static string GetProductCode()
+        {
+            string registryCategoryVariable;
+            if (Is64BitMode())
+            {
+                registryCategoryVariable = @"\Wow6432Node";
+            }
+            else
+            {
+                registryCategoryVariable = String.Empty;
+            }
+            // In a 64-bit process the key sits under Wow6432Node, where a 32-bit installer writes.
+            // If the key is missing, key is null and the lookup throws.
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(string.Format(@"SOFTWARE{0}\CKBS\SYTEBEX FTP Server", registryCategoryVariable)))
+            {
+                return key.GetValue("ProductCode").ToString();
+            }
+        }
+        public static bool Is64BitMode()
+        {
+            // A pointer is 8 bytes only in a 64-bit process.
+            return Marshal.SizeOf(typeof(IntPtr)) == 8;
+        }
+    }
+}
