@@ -1,0 +1,45 @@
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+/// <summary>
+/// Starts a program as a user would, with the stand-ins of stubs/ on PATH and the temp directory
+/// that the stand-ins keep their state in, and returns what it printed.
+/// </summary>
+static class Shell
+{
+    public static string NewTempDir()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ftp-tests", Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static string Run(string tmpDir, string workDir, string fileName, string arguments, out int exitCode)
+    {
+        ProcessStartInfo psi = new ProcessStartInfo(fileName, arguments);
+        psi.UseShellExecute = false;
+        psi.RedirectStandardOutput = true;
+        psi.WorkingDirectory = workDir;
+        psi.EnvironmentVariables["TMPDIR"] = tmpDir;
+
+        // Read as it comes: a program that it starts in the background may keep the pipe open.
+        StringBuilder output = new StringBuilder();
+        using (Process process = new Process())
+        {
+            process.StartInfo = psi;
+            process.OutputDataReceived += (sender, e) => output.AppendLine(e.Data);
+            process.Start();
+            process.BeginOutputReadLine();
+            process.WaitForExit(int.MaxValue);
+            exitCode = process.ExitCode;
+        }
+        return output.ToString();
+    }
+
+    public static string Run(string tmpDir, string fileName, string arguments)
+    {
+        int exitCode;
+        return Run(tmpDir, Path.GetTempPath(), fileName, arguments, out exitCode);
+    }
+}
