@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 
 /// <summary>
 /// Starts a program as a user would, with the stand-ins of stubs/ on PATH and the temp directory
@@ -23,18 +24,28 @@ static class Shell
         psi.WorkingDirectory = workDir;
         psi.EnvironmentVariables["TMPDIR"] = tmpDir;
 
-        // Read as it comes: a program that it starts in the background may keep the pipe open.
+        // A program that it starts in the background may keep the pipe open: the end of the output
+        // is awaited for a while only.
         StringBuilder output = new StringBuilder();
+        using (ManualResetEvent ended = new ManualResetEvent(false))
         using (Process process = new Process())
         {
             process.StartInfo = psi;
-            process.OutputDataReceived += (sender, e) => output.AppendLine(e.Data);
+            process.OutputDataReceived += (sender, e) =>
+            {
+                if (e.Data == null)
+                {
+                    ended.Set();
+                }
+                output.AppendLine(e.Data);
+            };
             process.Start();
             process.BeginOutputReadLine();
             process.WaitForExit(int.MaxValue);
+            ended.WaitOne(2000);
             exitCode = process.ExitCode;
+            return output.ToString();
         }
-        return output.ToString();
     }
 
     public static string Run(string tmpDir, string fileName, string arguments)
