@@ -25,7 +25,7 @@ namespace FTP_Server_App
             // 
             this.helpLabel.Location = new System.Drawing.Point(12, 12);
             this.helpLabel.Name = "helpLabel";
-            this.helpLabel.Size = new System.Drawing.Size(360, 110);
+            this.helpLabel.Size = new System.Drawing.Size(440, 110);
             this.helpLabel.Text = "FTP Server > Start : FTP 서비스를 시작합니다.\r\n" +
                 "FTP Server > Stop : FTP 서비스를 중지합니다.\r\n" +
                 "설   정 : 호스트 IP, 포트 번호, 폴더 경로, 보안을 변경하고 서비스를 재시작합니다.\r\n" +
@@ -35,7 +35,7 @@ namespace FTP_Server_App
             // okButton
             // 
             this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.okButton.Location = new System.Drawing.Point(297, 130);
+            this.okButton.Location = new System.Drawing.Point(377, 130);
             this.okButton.Name = "okButton";
             this.okButton.Size = new System.Drawing.Size(75, 25);
             this.okButton.Text = "확   인";
@@ -43,7 +43,7 @@ namespace FTP_Server_App
             // HelpForm
             // 
             this.AcceptButton = this.okButton;
-            this.ClientSize = new System.Drawing.Size(384, 167);
+            this.ClientSize = new System.Drawing.Size(464, 167);
             this.Controls.Add(this.helpLabel);
             this.Controls.Add(this.okButton);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
