@@ -70,9 +70,15 @@ public class SetupTests : IDisposable
         Run("mono", InstallUtil + " Install.exe");
     }
 
+    string SvcRule
+    {
+        get { return "SYTEBEX FTP Server|" + Path.Combine(installDir, "FTP_Server_Svc.exe"); }
+    }
+
     [Fact]
     public void InstallSignsMakesTheShortcutsAddsOneFirewallRuleAndStartsTheTrayApp()
     {
+        File.WriteAllLines(Path.Combine(tmpDir, "netsh-firewall.rules"), new[] { SvcRule, SvcRule });
         Install();
 
         foreach (string program in new[] { "FTP_Server_App.exe", "Uninstall.exe" })
@@ -82,7 +88,7 @@ public class SetupTests : IDisposable
         Assert.False(Directory.Exists(Path.Combine(installDir, "CodeSign")));
         Assert.Contains("TargetPath=" + Path.Combine(installDir, "FTP_Server_App.exe"), File.ReadAllText(Path.Combine(menuDir, "FTP_Server_App.lnk")));
         Assert.Contains("IconLocation=" + Path.Combine(installDir, "scanner_delete.ico"), File.ReadAllText(Path.Combine(menuDir, "Uninstall.lnk")));
-        Assert.Equal(new[] { "SYTEBEX FTP Server|" + Path.Combine(installDir, "FTP_Server_Svc.exe") }, File.ReadAllLines(Path.Combine(tmpDir, "netsh-firewall.rules")));
+        Assert.Equal(SvcRule + "\n", Rules());
         Assert.Contains(Directory.GetDirectories("/proc"), dir => File.Exists(dir + "/cmdline") && File.ReadAllText(dir + "/cmdline").Contains(installDir + "/FTP_Server_App.exe"));
     }
 

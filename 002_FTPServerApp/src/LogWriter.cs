@@ -10,6 +10,8 @@ namespace FTP_Server_App
     /// </summary>
     public class LogWriter
     {
+        #region SYTEBEX FTP Server Application 로그
+
         public void Log(string message)
         {
             string logPath = Path.Combine(Application.StartupPath, "Logs");
@@ -18,5 +20,7 @@ namespace FTP_Server_App
             File.AppendAllText(Path.Combine(logPath, DateTime.Now.ToString("yyyyMMdd") + ".log"),
                 string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}{2}", DateTime.Now, message, Environment.NewLine));
         }
+
+        #endregion
     }
 }

@@ -22,12 +22,19 @@ namespace FTP_Server_App
         private string productName = Application.ProductName;
         private string className;
 
+        #region SYTEBEX FTP Server Service 호출
+
         public Service_Controller(string serviceName, string svcPath)
         {
             this.serviceName = serviceName;
             this.svcPath = svcPath;
             className = this.GetType().Name;
         }
+
+        #endregion
+
+
+        #region SYTEBEX FTP Server Service 관리
 
         public bool IsServiceStarted()
         {
@@ -100,5 +107,7 @@ namespace FTP_Server_App
                 return output;
             }
         }
+
+        #endregion
     }
 }

@@ -17,10 +17,17 @@ namespace FTP_Server_App
         private string productName = Application.ProductName;
         private string className;
 
+        #region SYTEBEX FTP Server 설정 파일 호출
+
         public XMLFile_Controller()
         {
             className = this.GetType().Name;
         }
+
+        #endregion
+
+
+        #region SYTEBEX FTP Server 설정 파일 관리
 
         /// <summary>
         /// Returns an empty string when the value is missing or empty, or the file cannot be read.
@@ -66,5 +73,7 @@ namespace FTP_Server_App
                 LogSet.Log(string.Format("[{0}] {1}.{2}() - Exception : {3}", productName, className, MethodInfo.GetCurrentMethod().Name, ex.Message));
             }
         }
+
+        #endregion
     }
 }
