@@ -40,7 +40,7 @@ namespace FTP_Server_App
         {
             try
             {
-                return ScCommand("query " + serviceName).Contains("RUNNING");
+                return QueryService().Contains("RUNNING");
             }
             catch (Exception ex)
             {
@@ -63,7 +63,7 @@ namespace FTP_Server_App
         {
             try
             {
-                if (command.Equals("start") && ScCommand("query " + serviceName).Contains(ERROR_SERVICE_DOES_NOT_EXIST))
+                if (command.Equals("start") && QueryService().Contains(ERROR_SERVICE_DOES_NOT_EXIST))
                 {
                     ScCommand(string.Format("create {0} binPath= \"{1}\"", serviceName, svcPath));
                 }
@@ -72,7 +72,7 @@ namespace FTP_Server_App
 
                 for (int waited = 0; waited < waitTimeout; waited += 250)
                 {
-                    if (ScCommand("query " + serviceName).Contains(state))
+                    if (QueryService().Contains(state))
                     {
                         return true;
                     }
@@ -86,6 +86,11 @@ namespace FTP_Server_App
             }
 
             return false;
+        }
+
+        private string QueryService()
+        {
+            return ScCommand("query " + serviceName);
         }
 
         private string ScCommand(string arguments)
