@@ -19,7 +19,13 @@ namespace Uninstall
             };
 
             // The product code is appended after "/x ", giving msiexec the product to remove.
-            procStartInfo.Arguments += GetProductCode();
+            // Without a stored code the product is not installed and there is nothing to remove.
+            string productCode = GetProductCode();
+            if (productCode == null)
+            {
+                return;
+            }
+            procStartInfo.Arguments += productCode;
 
             using (Process proc = new Process
             {
@@ -53,10 +59,10 @@ namespace Uninstall
                 registryCategoryVariable = String.Empty;
             }
             // In a 64-bit process the key sits under Wow6432Node, where a 32-bit installer writes.
-            // If the key is missing, key is null and the lookup throws.
+            // If the key or its value is missing, null is returned.
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(string.Format(@"SOFTWARE{0}\CKBS\SYTEBEX FTP Server", registryCategoryVariable)))
             {
-                return key.GetValue("ProductCode").ToString();
+                return key?.GetValue("ProductCode")?.ToString();
             }
         }
         public static bool Is64BitMode()

@@ -370,8 +370,8 @@ namespace FTP_Server_App
         }
 
         /// <summary>
-        /// The port must be free and the folder must exist before the service is asked to start. A
-        /// busy port opens the settings dialog so it can be changed.
+        /// The port must be a number and free, and the folder must exist, before the service is asked
+        /// to start. A wrong or busy port opens the settings dialog so it can be changed.
         /// </summary>
         private void FTPServer_Start(object sender, EventArgs e)
         {
@@ -383,7 +383,14 @@ namespace FTP_Server_App
             else
             {
                 string port = xmlControl.loadXmlFile("Port");
-                if (tcpPortCheck(int.Parse(port)))
+                int portNumber;
+                if (!int.TryParse(port, out portNumber))
+                {
+                    MessageBox.Show("'포트 번호'는 숫자로 입력해 주십시오.", productName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    FTPServer_State(false);
+                    settingToolStripMenuItem_Click(sender, e);
+                }
+                else if (tcpPortCheck(portNumber))
                 {
                     if (CreateDirectory())
                     {
