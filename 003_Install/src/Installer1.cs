@@ -14,16 +14,16 @@ namespace Install
     public partial class Installer1 : Installer
     {
         const string productName = "SYTEBEX FTP Server";
-        const string appName1 = "FTP_Server_App";
-        const string exeFile1 = "FTP_Server_App.exe";
-        const string exeFile2 = "Uninstall.exe";
-        const string lnkFile1 = "FTP_Server_App.lnk";
-        const string lnkFile2 = "Uninstall.lnk";
-        const string icoFile1 = "scanner.ico";
-        const string icoFile2 = "scanner_delete.ico";
+        const string appProcessName = "FTP_Server_App";
+        const string appExeFile = "FTP_Server_App.exe";
+        const string uninstallExeFile = "Uninstall.exe";
+        const string appLnkFile = "FTP_Server_App.lnk";
+        const string uninstallLnkFile = "Uninstall.lnk";
+        const string appIcoFile = "scanner.ico";
+        const string uninstallIcoFile = "scanner_delete.ico";
 
-        const string description1 = "SYTEBEX FTP Server 설정";
-        const string description2 = "SYTEBEX FTP Server 제거";
+        const string appDescription = "SYTEBEX FTP Server 설정";
+        const string uninstallDescription = "SYTEBEX FTP Server 제거";
 
         public Installer1()
         {
@@ -42,8 +42,8 @@ namespace Install
             string currentPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
             // Results are ignored, so a failed signing never stops the install.
-            SetCodeSign(currentPath, exeFile1);
-            SetCodeSign(currentPath, exeFile2);
+            SetCodeSign(currentPath, appExeFile);
+            SetCodeSign(currentPath, uninstallExeFile);
 
             // SIGN FILE 지우기
             if (Directory.Exists(Path.Combine(currentPath, "CodeSign")))
@@ -57,8 +57,8 @@ namespace Install
             Thread.Sleep(1000);
             // Both shortcuts go into one start-menu folder named after the product, which
             // uninstall deletes as a whole.
-            CreateShortCut(currentPath, lnkFile1, exeFile1, icoFile1, description1);
-            CreateShortCut(currentPath, lnkFile2, exeFile2, icoFile2, description2);
+            CreateShortCut(currentPath, appLnkFile, appExeFile, appIcoFile, appDescription);
+            CreateShortCut(currentPath, uninstallLnkFile, uninstallExeFile, uninstallIcoFile, uninstallDescription);
 
 
             // FIREWALL 등록
@@ -87,7 +87,7 @@ namespace Install
             // relative file lookups resolve there.
             Directory.SetCurrentDirectory(currentPath);
 
-            Process.Start(Path.Combine(currentPath, exeFile1));
+            Process.Start(Path.Combine(currentPath, appExeFile));
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace Install
             {
                 // Matching by prefix also catches variants such as a debugger-hosted process whose
                 // name extends the base name.
-                if (process.ProcessName.StartsWith(appName1))
+                if (process.ProcessName.StartsWith(appProcessName))
                 {
                     process.Kill();
                 }
