@@ -153,7 +153,6 @@ namespace Install
 
             try
             {
-                String strCmdText = cmd;
                 System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
                 startInfo.CreateNoWindow = true;
                 startInfo.FileName = "cmd.exe";
@@ -172,7 +171,7 @@ namespace Install
                     process.Start();
                     // The command is fed through standard input, and closing it lets cmd.exe reach
                     // end of input and exit so WaitForExit returns.
-                    process.StandardInput.Write(strCmdText + System.Environment.NewLine);
+                    process.StandardInput.Write(cmd + System.Environment.NewLine);
                     process.StandardInput.Close();
                     process.WaitForExit();
                     process.Close();
