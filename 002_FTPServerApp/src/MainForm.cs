@@ -592,30 +592,30 @@ namespace FTP_Server_App
 
         public bool SetFirewall(string fullpath, string name, bool enable)
         {
-            string file = string.Empty;
-            string extendedFile = string.Empty;
+            string firewallCommand = string.Empty;
+            string advfirewallCommand = string.Empty;
 
             if (enable)
             {
-                file = @"firewall add allowedprogram ""{0}"" ""{1}"" ENABLE";
-                extendedFile = @"advfirewall firewall add rule name=""{1}"" dir=in action=allow program=""{0}"" enable=yes";
+                firewallCommand = @"firewall add allowedprogram ""{0}"" ""{1}"" ENABLE";
+                advfirewallCommand = @"advfirewall firewall add rule name=""{1}"" dir=in action=allow program=""{0}"" enable=yes";
             }
             else
             {
-                file = @"firewall delete allowedprogram ""{0}""";
-                extendedFile = @"advfirewall firewall delete rule name=""{1}"" program=""{0}""";
+                firewallCommand = @"firewall delete allowedprogram ""{0}""";
+                advfirewallCommand = @"advfirewall firewall delete rule name=""{1}"" program=""{0}""";
             }
 
             try
             {
-                string netcommand = file;
+                string netcommand = firewallCommand;
 
                 // Windows major version 6 and later get the advfirewall rule syntax, and older
                 // systems get the "firewall allowedprogram" form. {0} is the program path and {1}
                 // the rule name. The legacy delete command uses only the path.
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
-                    netcommand = extendedFile;
+                    netcommand = advfirewallCommand;
                 }
                 // Double quotes are removed so a path or name cannot end the quoted netsh argument
                 // early. A null value becomes an empty string.
