@@ -205,7 +205,7 @@ namespace FTP_Server_App
                         hostIP = GetPhysicalIPAdress();
                         if (hostIP.Equals(string.Empty))
                         {
-                            hostIP = GetHostIPAddress1;
+                            hostIP = GetHostIPv4Address;
                         }
                         xmlControl.modifyXmlFile("HostIPAddress", hostIP);
                     }
@@ -658,7 +658,7 @@ namespace FTP_Server_App
             return ip.AddressList[0].ToString();
         }
 
-        public static string GetHostIPAddress1
+        public static string GetHostIPv4Address
         {
             get
             {
